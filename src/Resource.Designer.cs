@@ -1,0 +1,11 @@
+#pragma warning disable 1591
+
+namespace ElvoNex {
+    
+    public partial class Resource : global::_Microsoft.Android.Resource.Designer.ResourceConstant {
+        
+        public Resource() {
+        }
+    }
+}
+#pragma warning restore 1591
