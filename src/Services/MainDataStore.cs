@@ -180,6 +180,7 @@ public class MainDataStore
                 Id = s.Id,
                 Name = s.Name,
                 Sent = s.Sent,
+                Created = s.Created,
                 Updated = s.Updated
             };
         }).ToList();

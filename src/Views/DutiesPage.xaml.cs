@@ -76,9 +76,9 @@ namespace ElvoNex.Views
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                                        
-                    // Only the NotFound value gets its own text. Any other value shows the generic
-                    // error.
-                    if(message.Value == "NotFound")
+                    // A duty set missing from the storage gets its own text. Any other value shows
+                    // the generic error.
+                    if(message.Value == "Данные не найдены")
                     {
                         await DisplayAlert("Загрузка", $"Накладная не найдена", "OK");
                     }                    

@@ -28,23 +28,21 @@ namespace ElvoNex.Views
             InitializeComponent();
             var vm = new GoodsSet() { Name = "Новый набор" };
             BindingContext = _viewModel = new ItemDetailViewModel(vm);
-            Subscribe();
         }
 
         public ItemDetailPage(ItemDetailViewModel viewModel)
         {
             InitializeComponent();
             BindingContext = _viewModel = viewModel;
-            Subscribe();
         }
 
         private async void Clear_Clicked(object sender, EventArgs e)
         {
             if (await DisplayAlert("Очистить", "Очистить набор?", "Да", "Нет"))
             {
-                // Goods are cleared and saved, but UpdateTotal is not called here, unlike in
-                // delete and the quantity page.
+                // Goods are cleared and saved, and the totals refreshed as delete does.
                 _viewModel.Item.Goods.Clear();
+                _viewModel.UpdateTotal();
                 _viewModel.Save();
             }
         }
@@ -53,21 +51,21 @@ namespace ElvoNex.Views
         {
             var bottomBar = new ScannerOverlay { TopText = "Режим сканирования товара", ShowFlashButton = true };
             bottomBar.BindingContext = bottomBar;
-            var scanPage = new BarcodeScanPage(ScanningFormats.ProductBarcodes, bottomBar, isReportUnknown: true);
+            var scanPage = new BarcodeScanPage(ScanningFormats.ProductBarcodes, bottomBar, tryHarder: true);
             scanPage.ScanCompleted += async barcode =>
             {
                 // The scan callback may arrive off the UI thread; popping the scanner page first
                 // returns to this page before the result is shown or selected.
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
+                    _lastTorch = scanPage.IsTorchOn;
                     await Navigation.PopAsync();
                     await BarCodeRead(barcode);
                 });
             };
 
             await Navigation.PushAsync(scanPage);
-            // Restores the torch state on the new scanner page after it is pushed. Nothing on this
-            // page ever sets _lastTorch to true, so this branch only runs if that changes.
+            // Restores the torch state that the last scan ended with on the new scanner page.
             if (_lastTorch)
             {
                 scanPage.IsTorchOn = _lastTorch;
@@ -135,7 +133,7 @@ namespace ElvoNex.Views
         {    
             var bottomBar = new ScannerOverlay { TopText = "Отсканируйте QR код для выгрузки данных" };
             bottomBar.BindingContext = bottomBar;
-            var scanPage = new BarcodeScanPage(ScanningFormats.QrOnly, bottomBar, isReportUnknown: true);
+            var scanPage = new BarcodeScanPage(ScanningFormats.QrOnly, bottomBar, tryHarder: true);
             scanPage.ScanCompleted += async qrCode =>
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
@@ -204,8 +202,8 @@ namespace ElvoNex.Views
 
         /// <summary>
         /// Listens for upload results and for barcodes from device scanners. Empty or null barcode
-        /// values are ignored. Each message is registered against this page, and Unsubscribe
-        /// removes exactly these four types.
+        /// values are ignored. Each message is registered against this page while it is shown, and
+        /// Unsubscribe removes exactly these four types when it is hidden.
         /// </summary>
         private void Subscribe()
         {
@@ -243,6 +241,7 @@ namespace ElvoNex.Views
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            Subscribe();
             // The hardware reader is open only while this page is visible. Pushing a scanner or
             // list page closes it and coming back reopens it, so hardware scans are not handled
             // behind another page.
@@ -252,6 +251,7 @@ namespace ElvoNex.Views
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
+            Unsubscribe();
             HoneywellUtils.Instance.CloseBarcodeReader();
         }
     }

@@ -1,0 +1,61 @@
+using System.Diagnostics;
+using CommunityToolkit.Mvvm.Messaging;
+using ElvoNex.Messaging;
+using ElvoNex.Services;
+using ElvoNex.Views;
+using StandIn;
+using Xunit;
+
+namespace ElvoNex.Tests;
+
+[Collection("App")]
+public class StartTests(AppFixture app)
+{
+    [Fact]
+    public void StartPrintsTheSetsPageAndTheMenuAndTakesTypedLines()
+    {
+        var data = Directory.CreateTempSubdirectory("start").FullName;
+        var start = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Start.dll"), data])
+            { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+        start.StandardInput.WriteLine("4600000000011");
+        start.StandardInput.Close();
+        var output = start.StandardOutput.ReadToEnd();
+        start.WaitForExit();
+
+        Assert.Equal(0, start.ExitCode);
+        Assert.Contains("Menu: Наборы товаров, Загрузка справочников, Настройки, О программе", output);
+        Assert.Contains("Page: Наборы товаров", output);
+    }
+
+    [Fact]
+    public void EachMenuEntryOpensItsPage()
+    {
+        foreach (var (id, type) in new[] { ("Download", typeof(DownloadPage)), ("Settings", typeof(SettingsPage)), ("About", typeof(AboutPage)), ("Sets", typeof(ItemsPage)) })
+            Assert.IsType(type, app.Open(id));
+    }
+
+    [Fact]
+    public void AboutShowsTheVersionFromTheManifest()
+    {
+        var about = app.Open("About");
+        Assert.Equal("Версия 1.0.1", Host.Run(() => about.FindByName<Label>("VersionLabel").Text));
+    }
+
+    [Fact]
+    public void ALineTypedOnTheKeyboardScannerReachesThePageAsOneCode()
+    {
+        var received = new List<string>();
+        var recipient = new object();
+        WeakReferenceMessenger.Default.Register<BarCodeReadMessage>(recipient, (_, m) => received.Add(m.Value));
+        app.Type("4600000000011");
+        WeakReferenceMessenger.Default.UnregisterAll(recipient);
+        Assert.Equal(["4600000000011"], received);
+    }
+
+    [Fact]
+    public void AnAlertMessageIsShownAsAnAlert()
+    {
+        WeakReferenceMessenger.Default.Send(new AlertMessage { Title = "Error", Message = "Unable to load items.", Cancel = "OK" });
+        Host.WaitFor(() => Host.Alerts.Any(a => a.Message == "Unable to load items."));
+    }
+}
