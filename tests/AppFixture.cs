@@ -72,6 +72,19 @@ public sealed class AppFixture : IDisposable
         return dir;
     }
 
+    /// <summary>Runs the start program on dataDirectory with input, and returns what it printed.</summary>
+    public static string RunStart(string dataDirectory, string input)
+    {
+        var start = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Start.dll"), dataDirectory])
+            { RedirectStandardInput = true, RedirectStandardOutput = true })!;
+        start.StandardInput.Write(input);
+        start.StandardInput.Close();
+        var output = start.StandardOutput.ReadToEnd();
+        start.WaitForExit();
+        Assert.Equal(0, start.ExitCode);
+        return output;
+    }
+
     public SQLiteConnection Db() => new(Path.Combine(DataDirectory, "PrisanixTerminal.db"), storeDateTimeAsTicks: true);
 
     public AwsS3BlobStorage Storage() => StorageFactory.Blobs.AwsS3("S3RVER", "S3RVER", "", Bucket, "us-east-1", S3Url);
@@ -134,4 +147,60 @@ public sealed class AppFixture : IDisposable
     }
 
     public static ApplicationSettings Settings => ApplicationSettings.Instance;
+
+    public static T Find<T>(Element root, Func<T, bool>? match = null) where T : Element =>
+        Host.Run(() => root.GetVisualTreeDescendants().OfType<T>().First(v => match?.Invoke(v) ?? true));
+
+    /// <summary>Taps the action whose label reads text.</summary>
+    public void Tap(Page page, string text)
+    {
+        var label = Find<Label>(page, l => l.Text == text);
+        Host.Tap(Host.Run(() => (View)label.Parent));
+        Host.Settle();
+    }
+
+    public void Click(Page page, string text)
+    {
+        var button = Find<Button>(page, b => b.Text == text);
+        Host.Run(button.SendClicked);
+        Host.Settle();
+    }
+
+    public void Toolbar(Page page, string text)
+    {
+        Host.Run(() => ((IMenuItemController)page.ToolbarItems.Single(t => t.Text == text)).Activate());
+        Host.Settle();
+    }
+
+    /// <summary>Chooses a row's context action, on the cell its list makes for item.</summary>
+    public void ContextAction(ListView list, object item, string text)
+    {
+        Host.Run(() =>
+        {
+            var cell = (Cell)list.ItemTemplate.CreateContent();
+            cell.BindingContext = item;
+            ((IMenuItemController)cell.ContextActions.Single(a => a.Text == text)).Activate();
+        });
+        Host.Settle();
+    }
+
+    public void Select(ListView list, object item)
+    {
+        Host.Run(() => list.SelectedItem = item);
+        Host.Settle();
+    }
+
+    /// <summary>Shows the camera of the scan page on screen a code.</summary>
+    public void Camera(string text, ZXing.BarcodeFormat format)
+    {
+        var data = new ZXing.BarcodeWriterPixelData
+        {
+            Format = format, Options = new ZXing.Common.EncodingOptions { Width = 400, Height = format == ZXing.BarcodeFormat.EAN_13 ? 150 : 400 }
+        }.Write(text);
+        var camera = Find<ZXing.Net.Maui.Controls.CameraBarcodeReaderView>(OnScreen());
+        Host.Run(() => camera.ReceiveFrame(data.Pixels, data.Width, data.Height));
+        Host.Settle();
+    }
+
+    public void Alerted(string message) => Host.WaitFor(() => Host.Alerts.Any(a => a.Message == message));
 }

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using CommunityToolkit.Mvvm.Messaging;
 using ElvoNex.Messaging;
 using ElvoNex.Services;
@@ -14,15 +13,8 @@ public class StartTests(AppFixture app)
     [Fact]
     public void StartPrintsTheSetsPageAndTheMenuAndTakesTypedLines()
     {
-        var data = Directory.CreateTempSubdirectory("start").FullName;
-        var start = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Start.dll"), data])
-            { RedirectStandardInput = true, RedirectStandardOutput = true })!;
-        start.StandardInput.WriteLine("4600000000011");
-        start.StandardInput.Close();
-        var output = start.StandardOutput.ReadToEnd();
-        start.WaitForExit();
+        var output = AppFixture.RunStart(Directory.CreateTempSubdirectory("start").FullName, "4600000000011\n");
 
-        Assert.Equal(0, start.ExitCode);
         Assert.Contains("Menu: Наборы товаров, Загрузка справочников, Настройки, О программе", output);
         Assert.Contains("Page: Наборы товаров", output);
     }
