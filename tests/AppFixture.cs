@@ -62,6 +62,7 @@ public sealed class AppFixture : IDisposable
     {
         _s3rver.Kill();
         _s3rver.WaitForExit();
+        Assert.Empty(Host.Errors);
     }
 
     private static string FindRoot()
@@ -95,7 +96,7 @@ public sealed class AppFixture : IDisposable
         Id = id, S3Url, S3AccessKey = "S3RVER", S3SecretKey = "S3RVER", S3Token = "token", S3Region = "us-east-1", S3BacketName = Bucket
     });
 
-    /// <summary>Replaces the catalogue: milk (barcode 4600000000011), kefir (4600000000028) and
+    /// <summary>Replaces the catalogue: milk (barcode 4600000000015), kefir (4600000000022) and
     /// weighed cheese 20777 (barcode 2012345).</summary>
     public void SeedCatalogue()
     {
@@ -110,8 +111,8 @@ public sealed class AppFixture : IDisposable
         });
         db.InsertAll(new[]
         {
-            new BarCodeDb { Code = 1, Name = "4600000000011", GoodCode = 101 },
-            new BarCodeDb { Code = 2, Name = "4600000000028", GoodCode = 102 },
+            new BarCodeDb { Code = 1, Name = "4600000000015", GoodCode = 101 },
+            new BarCodeDb { Code = 2, Name = "4600000000022", GoodCode = 102 },
             new BarCodeDb { Code = 3, Name = "2012345", GoodCode = 20777 }
         });
     }

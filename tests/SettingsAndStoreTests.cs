@@ -88,7 +88,7 @@ public class SettingsAndStoreTests
         Assert.Equal(["Молоко 1л свежее"], Names(Store.GetAllGoods("Свежее МОЛОКО")));
         Assert.Empty(Store.GetAllGoods("молоко кефир"));
         // A barcode is looked up whole, from four digits on.
-        Assert.Equal(["Кефир 1л"], Names(Store.GetAllGoodsByBarcode("4600000000028")));
+        Assert.Equal(["Кефир 1л"], Names(Store.GetAllGoodsByBarcode("4600000000022")));
         Assert.Empty(Store.GetAllGoodsByBarcode("460000000002"));
         Assert.Empty(Store.GetAllGoodsByBarcode("201"));
         Assert.Empty(Store.GetAllGoodsByBarcode("20123a5"));

@@ -13,7 +13,7 @@ public class StartTests(AppFixture app)
     [Fact]
     public void StartPrintsTheSetsPageAndTheMenuAndTakesTypedLines()
     {
-        var output = AppFixture.RunStart(Directory.CreateTempSubdirectory("start").FullName, "4600000000011\n");
+        var output = AppFixture.RunStart(Directory.CreateTempSubdirectory("start").FullName, "4600000000015\n");
 
         Assert.Contains("Menu: Наборы товаров, Загрузка справочников, Настройки, О программе", output);
         Assert.Contains("Page: Наборы товаров", output);
@@ -39,9 +39,9 @@ public class StartTests(AppFixture app)
         var received = new List<string>();
         var recipient = new object();
         WeakReferenceMessenger.Default.Register<BarCodeReadMessage>(recipient, (_, m) => received.Add(m.Value));
-        app.Type("4600000000011");
+        app.Type("4600000000015");
         WeakReferenceMessenger.Default.UnregisterAll(recipient);
-        Assert.Equal(["4600000000011"], received);
+        Assert.Equal(["4600000000015"], received);
     }
 
     [Fact]

@@ -34,6 +34,7 @@ public static class Host
         Directory.CreateDirectory(dataDirectory);
         _loop = new MainLoop();
         DispatcherProvider.SetCurrent(_loop);
+        DependencyService.RegisterSingleton<IFontNamedSizeService>(new NamedSizes());
         typeof(FileSystem).GetMethod("SetCurrent", BindingFlags.NonPublic | BindingFlags.Static)!
             .Invoke(null, [new AppData(dataDirectory)]);
     }
@@ -109,7 +110,8 @@ public static class Host
 
     private static void Attach(IElement element, IMauiContext context)
     {
-        if (element.Handler != null)
+        // A navigation page without a handler runs its stack itself, as a platform's would.
+        if (element.Handler != null || element is NavigationPage)
             return;
         IElementHandler handler = element is IWindow ? new PlainWindowHandler() : new PlainViewHandler();
         handler.SetMauiContext(context);
@@ -154,6 +156,21 @@ public static class Host
     private sealed class PlainWindowHandler() : ElementHandler<IWindow, object>(new PropertyMapper<IWindow>())
     {
         protected override object CreatePlatformElement() => new();
+    }
+
+    /// <summary>Font sizes by name, in Android's scaled pixels.</summary>
+    private sealed class NamedSizes : IFontNamedSizeService
+    {
+        public double GetNamedSize(NamedSize size, Type targetElementType, bool useOldSizes) => size switch
+        {
+            NamedSize.Micro => 10,
+            NamedSize.Small or NamedSize.Header => 14,
+            NamedSize.Caption => 12,
+            NamedSize.Medium or NamedSize.Body or NamedSize.Subtitle => 16,
+            NamedSize.Large => 22,
+            NamedSize.Title => 24,
+            _ => 14
+        };
     }
 
     private sealed class AppData(string directory) : IFileSystem
