@@ -6,6 +6,7 @@ using Android.Views;
 using ElvoNex;
 using ElvoNex.Models;
 using ElvoNex.Services.Db;
+using ElvoNex.Services.Exchange;
 using ElvoNex.Views;
 using FluentStorage;
 using FluentStorage.Blobs;
@@ -89,6 +90,32 @@ public sealed class AppFixture : IDisposable
     public SQLiteConnection Db() => new(Path.Combine(DataDirectory, "PrisanixTerminal.db"), storeDateTimeAsTicks: true);
 
     public AwsS3BlobStorage Storage() => StorageFactory.Blobs.AwsS3("S3RVER", "S3RVER", "", Bucket, "us-east-1", S3Url);
+
+    /// <summary>Points the settings at the tests' S3 server.</summary>
+    public void UseS3()
+    {
+        (Settings.S3Url, Settings.S3AccessKey, Settings.S3SecretKey, Settings.S3Token) = (S3Url, "S3RVER", "S3RVER", "");
+        (Settings.S3BacketName, Settings.S3Region) = (Bucket, "us-east-1");
+    }
+
+    /// <summary>Stores an exchange blob of type under a new GUID key and returns the key.</summary>
+    public string Put(string type, object data)
+    {
+        var id = Guid.NewGuid().ToString();
+        using var storage = Storage();
+        storage.WriteTextAsync(id, Newtonsoft.Json.JsonConvert.SerializeObject(new ExchangeData
+            { Id = id, Type = type, Version = "1", Data = Newtonsoft.Json.JsonConvert.SerializeObject(data) }), System.Text.Encoding.UTF8).Wait();
+        return id;
+    }
+
+    /// <summary>Reads the data of the exchange blob under id, which must be of type.</summary>
+    public T Get<T>(string id, string type, T shape)
+    {
+        using var storage = Storage();
+        var exchange = Newtonsoft.Json.JsonConvert.DeserializeObject<ExchangeData>(storage.ReadTextAsync(id, System.Text.Encoding.UTF8).Result!)!;
+        Assert.Equal(type, exchange.Type);
+        return Newtonsoft.Json.JsonConvert.DeserializeAnonymousType(exchange.Data, shape)!;
+    }
 
     /// <summary>The session JSON that a QR code carries.</summary>
     public string Session(string id) => Newtonsoft.Json.JsonConvert.SerializeObject(new
