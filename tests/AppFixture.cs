@@ -74,6 +74,13 @@ public sealed class AppFixture : IDisposable
         return dir;
     }
 
+    /// <summary>Forgets the alerts shown so far; alerts are cancelled until a test answers.</summary>
+    public void Fresh()
+    {
+        Host.Alerts.Clear();
+        Host.AnswerWith = null;
+    }
+
     /// <summary>Runs the start program on dataDirectory with input, and returns what it printed.</summary>
     public static string RunStart(string dataDirectory, string input)
     {

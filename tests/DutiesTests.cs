@@ -18,8 +18,7 @@ public class DutiesTests
     public DutiesTests(AppFixture app)
     {
         _app = app;
-        Host.Alerts.Clear();
-        Host.AnswerWith = null;
+        app.Fresh();
         app.SeedCatalogue();
         app.UseS3();
         AppFixture.Settings.ShowDuties = true;

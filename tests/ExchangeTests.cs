@@ -16,8 +16,7 @@ public class ExchangeTests
     public ExchangeTests(AppFixture app)
     {
         _app = app;
-        Host.Alerts.Clear();
-        Host.AnswerWith = null;
+        app.Fresh();
     }
 
     private static object Catalogue(int code, string name, int goods = 1) => new

@@ -17,8 +17,7 @@ public class GoodsSetTests
     public GoodsSetTests(AppFixture app)
     {
         _app = app;
-        Host.Alerts.Clear();
-        Host.AnswerWith = null;
+        app.Fresh();
         app.SeedCatalogue();
         AppFixture.Settings.WeightCodePrefix = "20";
         AppFixture.Settings.GoodCodeInBarCode = false;

@@ -16,8 +16,7 @@ public class SettingsAndStoreTests
     public SettingsAndStoreTests(AppFixture app)
     {
         _app = app;
-        Host.Alerts.Clear();
-        Host.AnswerWith = null;
+        app.Fresh();
     }
 
     private string[] Menu() => Host.Run(() =>
