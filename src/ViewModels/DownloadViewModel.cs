@@ -55,6 +55,8 @@ namespace ElvoNex.ViewModels
             });
             WeakReferenceMessenger.Default.Register<DownloadViewModel, DownloadProgressMaximumMessage>(this, (r, m) =>
             {
+                if (!r.IsBusy)
+                    return;
                 r._maximum = m.Value;
                 r.Progress.Progress = 0;
             });

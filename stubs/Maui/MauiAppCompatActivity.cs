@@ -1,7 +1,6 @@
 // Stand-in for MAUI's Android activity (no Android workload exists here): OnCreate opens the app's
 // window in the host stand-in, and the life-cycle calls reach the window as on Android.
 using Android.OS;
-using Android.Views;
 using StandIn;
 
 namespace Microsoft.Maui;
@@ -27,6 +26,4 @@ public class MauiAppCompatActivity : Android.App.Activity
         base.OnPause();
         _window?.Deactivated();
     }
-
-    public override bool OnKeyDown(Keycode keyCode, KeyEvent? e) => base.OnKeyDown(keyCode, e);
 }
