@@ -104,7 +104,6 @@ public static class Host
         root.Handler = null;
         Attach(root, context);
         window.Created();
-        window.Activated();
         return window;
     }
 

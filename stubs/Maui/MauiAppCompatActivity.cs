@@ -18,7 +18,7 @@ public class MauiAppCompatActivity : Android.App.Activity
     protected override void OnResume()
     {
         base.OnResume();
-        _window?.Resumed();
+        _window?.Activated();
     }
 
     protected override void OnPause()
