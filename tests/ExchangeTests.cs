@@ -56,7 +56,7 @@ public class ExchangeTests
     }
 
     [Fact]
-    public void AWrongTypeOrAMissingKeyLeavesTheCatalogueAndShowsTheDownloadAlert()
+    public void AWrongTypeAMissingKeyOrAnUnreadableSessionLeavesTheCatalogueAndShowsTheDownloadAlert()
     {
         _app.SeedCatalogue();
         _app.UseS3();
@@ -67,6 +67,11 @@ public class ExchangeTests
             _app.Alerted("Ошибка при загрузке товаров");
             Assert.Equal([101, 102, 20777], Catalogue());
         }
+
+        // Text that is neither a GUID nor a session is reported as a failed download.
+        Host.Alerts.Clear();
+        Download("не сессия");
+        _app.Alerted("Ошибка при загрузке товаров");
     }
 
     [Fact]
@@ -94,5 +99,10 @@ public class ExchangeTests
         _app.Camera(id, QR_CODE);
         Host.WaitFor(() => Host.Alerts.Any(a => a.Message.StartsWith("Ошибка при отправке набора данных")));
         _app.UseS3();
+
+        Host.Alerts.Clear();
+        _app.Tap(page, "Выгрузить");
+        _app.Camera("не сессия", QR_CODE);
+        Host.WaitFor(() => Host.Alerts.Any(a => a.Message.StartsWith("Ошибка при отправке набора данных")));
     }
 }

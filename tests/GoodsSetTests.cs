@@ -107,7 +107,7 @@ public class GoodsSetTests
     }
 
     [Fact]
-    public void SearchByNameOrCodeAndByBarcodeAddsTheChosenGood()
+    public void SearchByNameOrCodeAndByBarcodeFillsTheListOnTheMainThreadAndAddsTheChosenGood()
     {
         var page = NewSet();
         foreach (var (action, filter, code) in new[] { ("По названию или коду", "молоко свежее", 101), ("По штрих-коду", "4600000000022", 102) })
@@ -115,8 +115,11 @@ public class GoodsSetTests
             _app.Tap(page, action);
             var list = Assert.IsType<GoodsListPage>(_app.OnScreen());
             var model = (GoodsListViewModel)list.BindingContext;
+            var offMainThread = false;
+            Host.Run(() => model.Items.CollectionChanged += (_, _) => offMainThread |= Application.Current!.Dispatcher.IsDispatchRequired);
             Host.Run(() => AppFixture.Find<SearchBar>(list).Text = filter);
             Host.WaitFor(() => model.Items.Count == 1 && !model.IsBusy);
+            Assert.False(offMainThread);
             _app.Select(AppFixture.Find<ListView>(list), model.Items[0]);
             Assert.Equal(code, QuantityPage().Item.Code);
             _app.Click(_app.OnScreen(), "ОК");

@@ -137,6 +137,7 @@ public class MainDataStore
                 Id = s.Id,
                 Name = s.Name,
                 Sent = s.Sent,
+                Created = s.Created,
                 Updated = s.Updated
             };
         }).FirstOrDefault();
@@ -311,20 +312,20 @@ public class MainDataStore
         // sessionData is either a bare GUID or a SessionDto JSON. For JSON, the storage settings
         // it carries overwrite the stored ones before connecting. For a bare GUID, the settings
         // saved by an earlier session are used as they are.
-        if (!Guid.TryParse(sessionData, out id))
-        {
-            var data = JsonConvert.DeserializeObject<SessionDto>(sessionData);
-            id = Guid.Parse(data.Id);
-            ApplicationSettings.Instance.S3AccessKey = data.S3AccessKey;
-            ApplicationSettings.Instance.S3SecretKey = data.S3SecretKey;
-            ApplicationSettings.Instance.S3Token = data.S3Token;
-            ApplicationSettings.Instance.S3BacketName = data.S3BacketName;
-            ApplicationSettings.Instance.S3Region = data.S3Region;
-            ApplicationSettings.Instance.S3Url = data.S3Url;
-        }
-
         try
         {
+            if (!Guid.TryParse(sessionData, out id))
+            {
+                var data = JsonConvert.DeserializeObject<SessionDto>(sessionData);
+                id = Guid.Parse(data.Id);
+                ApplicationSettings.Instance.S3AccessKey = data.S3AccessKey;
+                ApplicationSettings.Instance.S3SecretKey = data.S3SecretKey;
+                ApplicationSettings.Instance.S3Token = data.S3Token;
+                ApplicationSettings.Instance.S3BacketName = data.S3BacketName;
+                ApplicationSettings.Instance.S3Region = data.S3Region;
+                ApplicationSettings.Instance.S3Url = data.S3Url;
+            }
+
             using var context = StorageFactory.Blobs.AwsS3(ApplicationSettings.Instance.S3AccessKey, ApplicationSettings.Instance.S3SecretKey, ApplicationSettings.Instance.S3Token, ApplicationSettings.Instance.S3BacketName, ApplicationSettings.Instance.S3Region, ApplicationSettings.Instance.S3Url);
 
             WeakReferenceMessenger.Default.Send(new DownloadStateChangedMessage("httpPreRequest"));
@@ -555,20 +556,20 @@ public class MainDataStore
     async Task UploadData(string sessionData, string dataInfo)
     {
         Guid id;
-        if (!Guid.TryParse(sessionData, out id))
-        {
-            var data = JsonConvert.DeserializeObject<SessionDto>(sessionData);
-            id = Guid.Parse(data.Id);
-            ApplicationSettings.Instance.S3AccessKey = data.S3AccessKey;
-            ApplicationSettings.Instance.S3SecretKey = data.S3SecretKey;
-            ApplicationSettings.Instance.S3Token = data.S3Token;
-            ApplicationSettings.Instance.S3BacketName = data.S3BacketName;
-            ApplicationSettings.Instance.S3Region = data.S3Region;
-            ApplicationSettings.Instance.S3Url = data.S3Url;
-        }
-
         try
         {
+            if (!Guid.TryParse(sessionData, out id))
+            {
+                var data = JsonConvert.DeserializeObject<SessionDto>(sessionData);
+                id = Guid.Parse(data.Id);
+                ApplicationSettings.Instance.S3AccessKey = data.S3AccessKey;
+                ApplicationSettings.Instance.S3SecretKey = data.S3SecretKey;
+                ApplicationSettings.Instance.S3Token = data.S3Token;
+                ApplicationSettings.Instance.S3BacketName = data.S3BacketName;
+                ApplicationSettings.Instance.S3Region = data.S3Region;
+                ApplicationSettings.Instance.S3Url = data.S3Url;
+            }
+
             using var context = StorageFactory.Blobs.AwsS3(ApplicationSettings.Instance.S3AccessKey, ApplicationSettings.Instance.S3SecretKey, ApplicationSettings.Instance.S3Token, ApplicationSettings.Instance.S3BacketName, ApplicationSettings.Instance.S3Region, ApplicationSettings.Instance.S3Url);
 
             // An upload under the same GUID overwrites the earlier blob.
@@ -670,9 +671,9 @@ public class MainDataStore
             return Db.Table<GoodDb>().Where(g => g.SearchName.Contains(filter) || g.Code == code).OrderBy(g => g.SearchName).ToArray();
         }
 
-        // Text filters shorter than 4 characters return nothing, which keeps the result lists
-        // short.
-        if (filter.Length < 4)
+        // Text filters shorter than 4 characters, or of spaces only, return nothing, which keeps
+        // the result lists short.
+        if (filter.Length < 4 || string.IsNullOrWhiteSpace(filter))
         {
             return new GoodDb[] { };
         }

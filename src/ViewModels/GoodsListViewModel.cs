@@ -77,15 +77,15 @@ namespace ElvoNex.ViewModels
             var currentRequest = _lastRequest;
             try
             {
-               
-                Items.Clear();
+                // The search runs off the UI thread, but the bound list changes only on it.
+                await MainThread.InvokeOnMainThreadAsync(Items.Clear);
                 var items = _filterByName ? 
                     DataStore.GetAllGoods(Filter) 
                     : DataStore.GetAllGoodsByBarcode(Filter);
                 
                 if (currentRequest == _lastRequest)
                 {
-                    Items.ReplaceRange(items);
+                    await MainThread.InvokeOnMainThreadAsync(() => Items.ReplaceRange(items));
                 }
             }
             catch (Exception)
