@@ -518,13 +518,13 @@ public class MainDataStore
                 {
                     // Each good row gets a fresh GUID, and its marks point back to it through
                     // DutySetGoodRowId.
-                    var dutyId = Guid.NewGuid().ToString();
-                    connection.Insert(new DutySetGoodRowDb { GoodCode = good.Id, Id = dutyId, DutySetId = data.Id});
+                    var goodRowId = Guid.NewGuid().ToString();
+                    connection.Insert(new DutySetGoodRowDb { GoodCode = good.Id, Id = goodRowId, DutySetId = data.Id});
                     foreach (var mark in good.Marks)
                     {
                         connection.Insert(new DutySetMarkRowDb
                         {
-                            DutySetGoodRowId = dutyId,
+                            DutySetGoodRowId = goodRowId,
                             DutySetId = data.Id,
                             Id = Guid.NewGuid().ToString(),
                             Mark = mark,

@@ -23,10 +23,10 @@ public partial class DownloadPage : ContentPage
 
     private async void DownloadButtonClicked(object sender, EventArgs e)
     {
-        var event_args = new ScannerOverlay { TopText = "Отсканируйте QR код сформированный обработкой выгрузки данных в мобильный терминал" };
-        event_args.BindingContext = event_args;
-        var barcode_scan_page = new BarcodeScanPage(ScanningFormats.QrOnly, event_args, true);
-        barcode_scan_page.ScanCompleted += async (id) =>
+        var overlay = new ScannerOverlay { TopText = "Отсканируйте QR код сформированный обработкой выгрузки данных в мобильный терминал" };
+        overlay.BindingContext = overlay;
+        var page = new BarcodeScanPage(ScanningFormats.QrOnly, overlay, true);
+        page.ScanCompleted += async (id) =>
         {
             // ScanCompleted may be raised off the UI thread; navigation and command execution must
             // run on the main thread.
@@ -40,6 +40,6 @@ public partial class DownloadPage : ContentPage
             });
         };
 
-        await Navigation.PushAsync(barcode_scan_page);
+        await Navigation.PushAsync(page);
     }
 }

@@ -9,13 +9,13 @@ public partial class GoodsListPage
 
     public event Action<GoodDb, string> OnSelect;
 
-    public GoodsListPage(bool serarchByName)
+    public GoodsListPage(bool searchByName)
     {
         InitializeComponent();
-        BindingContext = _viewModel = new GoodsListViewModel(serarchByName);
+        BindingContext = _viewModel = new GoodsListViewModel(searchByName);
 
-        // Numeric keyboard when serarchByName is false, matching code search.
-        ExSearchBar.Keyboard = serarchByName ? Keyboard.Text : Keyboard.Numeric;
+        // Numeric keyboard when searchByName is false, matching code search.
+        ExSearchBar.Keyboard = searchByName ? Keyboard.Text : Keyboard.Numeric;
     }
 
     protected override void OnAppearing()

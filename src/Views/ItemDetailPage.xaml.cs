@@ -26,8 +26,8 @@ namespace ElvoNex.Views
         public ItemDetailPage()
         {
             InitializeComponent();
-            var vm = new GoodsSet() { Name = "Новый набор" };
-            BindingContext = _viewModel = new ItemDetailViewModel(vm);
+            var goodsSet = new GoodsSet() { Name = "Новый набор" };
+            BindingContext = _viewModel = new ItemDetailViewModel(goodsSet);
         }
 
         public ItemDetailPage(ItemDetailViewModel viewModel)
