@@ -63,16 +63,14 @@ namespace ElvoNex.ViewModels
                 {
                     // Characters 8-12 of a 13-digit weight barcode hold the weight in thousandths:
                     // "01250" gives 1.250.
-                    var str = string.Join("", barCode.Skip(7).Take(5).ToArray());
-                    if (int.TryParse(str, out int result))
+                    if (int.TryParse(string.Join("", barCode.Skip(7).Take(5).ToArray()), out int result))
                     {
                         addQuantity = result / 1000M;
                         if (ApplicationSettings.Instance.GoodCodeInBarCode)
                         {
                             // Characters 3-7 are read as the good code; if parsing fails goodCode
                             // stays 0 and lookup falls back to the barcode.
-                            var str2 = string.Join("", barCode.Skip(2).Take(5).ToArray());
-                            int.TryParse(str2, out goodCode);
+                            int.TryParse(string.Join("", barCode.Skip(2).Take(5).ToArray()), out goodCode);
                         }
                         else
                         {

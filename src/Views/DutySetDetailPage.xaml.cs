@@ -22,7 +22,6 @@ public partial class DutySetDetailPage : ContentPage
 
     private async void GoodsListView_OnItemSelected(object sender, SelectedItemChangedEventArgs e)
     {
-        _ = e.SelectedItem as DutyGood;
     }
 
     private async void ScanClicked(object sender, EventArgs e)
